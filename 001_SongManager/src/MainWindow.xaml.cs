@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Song_Viewer;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -21,7 +22,7 @@ namespace Song_Manager
     /// </summary>
     public partial class MainWindow : Window
     {
-        public static string uri = "https://songtools.example";
+        public static string uri = Properties.Settings.Default.server_uri;
         public static string apiuser = "SongManager";
         public static string apikey = "YOUR_API_KEY";
         static HttpClient Client = new HttpClient();
@@ -37,10 +38,22 @@ namespace Song_Manager
         public static string appUserUniq = "";
         public static bool appUserConnected = false;
         public static string appStslUser = "";
+        public static string contentTextColor = "";
+        public static string contentBgColor = "";
+        public static string contentChordColor = "";
+        public static string contentCommentColor = "";
+        public static bool contentShowText = true;
+        public static bool contentShowChords = true;
+        public static bool contentShowComments = true;
+        public static bool contentShowSections = true;
+        public static int startMode = 1;
+        public static int transpVal;
 
         public string openedFile = "";
         public bool openedFileChanged;
         public int tCount;
+        // The song view's "b" box while the view transposes; null otherwise.
+        private bool? viewUseFlat;
         public string[] chords = { "C", "C#", "Db", "D", "D#", "Eb", "E", "F", "F#", "Gb", "G", "G#", "Ab", "A", "A#", "Bb", "B", 
                                    "n.c.", "nc", "N.C.", "n/c", "NC", "N/C", "*", "|" };
         public string[] chordsSharp = { "C", "C#", "D", "D#", "E", "F", "F#", "G", "G#", "A", "A#", "B" };
@@ -81,6 +94,15 @@ namespace Song_Manager
             appUserUniq = Properties.Settings.Default.user_uniq;
             appUserId = Properties.Settings.Default.user_id;
             appStslUser = Properties.Settings.Default.stsl_user;
+            contentTextColor = Properties.Settings.Default.text_color;
+            contentBgColor = Properties.Settings.Default.bg_color;
+            contentChordColor = Properties.Settings.Default.chord_color;
+            contentCommentColor = Properties.Settings.Default.comment_color;
+            contentShowText = Properties.Settings.Default.show_text;
+            contentShowChords = Properties.Settings.Default.show_chords;
+            contentShowComments = Properties.Settings.Default.show_comments;
+            contentShowSections = Properties.Settings.Default.show_sections;
+            startMode = Properties.Settings.Default.start_mode;
         }
 
         private void SaveSettings()
@@ -100,6 +122,15 @@ namespace Song_Manager
             Properties.Settings.Default.user_uniq = MainWindow.appUserUniq;
             Properties.Settings.Default.user_id = MainWindow.appUserId;
             Properties.Settings.Default.stsl_user = MainWindow.appStslUser;
+            Properties.Settings.Default.text_color = MainWindow.contentTextColor;
+            Properties.Settings.Default.bg_color = MainWindow.contentBgColor;
+            Properties.Settings.Default.chord_color = MainWindow.contentChordColor;
+            Properties.Settings.Default.comment_color = MainWindow.contentCommentColor;
+            Properties.Settings.Default.show_text = MainWindow.contentShowText;
+            Properties.Settings.Default.show_chords = MainWindow.contentShowChords;
+            Properties.Settings.Default.show_comments = MainWindow.contentShowComments;
+            Properties.Settings.Default.show_sections = MainWindow.contentShowSections;
+            Properties.Settings.Default.start_mode = MainWindow.startMode;
 
             Properties.Settings.Default.FirstStartDone = true;
 
@@ -170,6 +201,10 @@ namespace Song_Manager
                         if (set["connected"].ToObject<bool>())
                         {
                             MainWindow.appUserConnected = true;
+                            if (startMode == 2)
+                            {
+                                buttonSLEdit_Click(this, null);
+                            }
                         }
                     }
                 }
@@ -424,11 +459,11 @@ namespace Song_Manager
                     index -= 12;
                 }
             }
-            if (cbUseFlat.IsChecked == true && (chordArray == chordsSharp | chordArray == chordsFlat))
+            if ((viewUseFlat ?? cbUseFlat.IsChecked) == true && (chordArray == chordsSharp | chordArray == chordsFlat))
             {
                 chordArray = chordsFlat;
             }
-            else if (cbUseFlat.IsChecked == true && (chordArray == chordsSharpLow | chordArray == chordsFlatLow))
+            else if ((viewUseFlat ?? cbUseFlat.IsChecked) == true && (chordArray == chordsSharpLow | chordArray == chordsFlatLow))
             {
                 chordArray = chordsFlatLow;
             }
@@ -872,7 +907,7 @@ namespace Song_Manager
 
         private void buttonSettings_Click(object sender, RoutedEventArgs e)
         {
-            var sW = new SettingsWindow();
+            var sW = new Song_Viewer.SettingsWindow();
             sW.ShowDialog();
             SaveSettings();
             SetSettingOptions();
@@ -927,6 +962,120 @@ namespace Song_Manager
             {
                 StslStack.Visibility = Visibility.Collapsed;
             }
+        }
+
+        private ContentWindow FindContentWindow()
+        {
+            return Application.Current.Windows.OfType<ContentWindow>().FirstOrDefault();
+        }
+
+        private async void buttonShow_Click(object sender, RoutedEventArgs e)
+        {
+            ContentWindow cw = FindContentWindow();
+            if (cw == null)
+            {
+                ContentWindow.mw = this;
+                cw = new ContentWindow();
+                cw.Show();
+                // loadwebpage drops what it gets until the browser core is ready.
+                await cw.contentBrowser.EnsureCoreWebView2Async();
+            }
+            ShowSong(cw);
+        }
+
+        private void buttonScrollUp_Click(object sender, RoutedEventArgs e)
+        {
+            FindContentWindow()?.scrollmeUp();
+        }
+
+        private void buttonScrollDown_Click(object sender, RoutedEventArgs e)
+        {
+            FindContentWindow()?.scrollmeDown();
+        }
+
+        /// <summary>
+        /// The song view's + and -: the main window's transposition, with flats when the view's
+        /// "b" box is on; the view then shows the song again.
+        /// </summary>
+        public static void TranspUp(MainWindow mw)
+        {
+            mw.TranspFromView(mw.buttonTranspUp_Click);
+        }
+
+        public static void TranspDown(MainWindow mw)
+        {
+            mw.TranspFromView(mw.buttonTranspDown_Click);
+        }
+
+        private void TranspFromView(RoutedEventHandler transp)
+        {
+            ContentWindow cw = FindContentWindow();
+            viewUseFlat = cw.cbUseFlat.IsChecked;
+            transp(this, null);
+            viewUseFlat = null;
+            transpVal = tCount;
+            ShowSong(cw);
+        }
+
+        /// <summary>
+        /// Writes the song as a page and loads it in the song view. The head line is left out, a
+        /// chord line loses its ">", and each kind of line is shown only while its Show box is on.
+        /// </summary>
+        public void ShowSong(ContentWindow cw)
+        {
+            cw.SongTitleName.Text = songArtist.Text + " - " + songTitle.Text;
+            cw.SongKey.Text = "Key: " + songKey.Text;
+            cw.SongTuning.Text = "Tuning: " + songTuning.Text;
+            cw.SongCapo.Text = "Capo: " + songCapo.Text;
+
+            StringBuilder page = new StringBuilder("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><style>");
+            page.Append("body { background: " + CssColor(contentBgColor, "white") + "; transform: scale(" + ContentWindow.flipValue + "); }");
+            page.Append(" pre { font-family: Consolas, 'Courier New', monospace; color: " + CssColor(contentTextColor, "black") + "; }");
+            page.Append(" .chord { color: " + CssColor(contentChordColor, "blue") + "; } .section { font-weight: bold; }");
+            page.Append(" .comment { color: " + CssColor(contentCommentColor, "gray") + "; }</style></head><body><pre>");
+            foreach (string text in mainTextBox.Text.Split('\n'))
+            {
+                string line = text.TrimEnd('\r');
+                string kind = "text";
+                bool show = contentShowText;
+                if (line.StartsWith("?{"))
+                {
+                    continue;
+                }
+                if (line.StartsWith(">"))
+                {
+                    line = line.Substring(1);
+                    kind = "chord";
+                    show = contentShowChords;
+                }
+                else if (Regex.IsMatch(line, @"^\s*\[.+\]\s*$"))
+                {
+                    kind = "section";
+                    show = contentShowSections;
+                }
+                else if (line.StartsWith("#"))
+                {
+                    kind = "comment";
+                    show = contentShowComments;
+                }
+                if (show)
+                {
+                    page.Append("<span class=\"" + kind + "\">" + WebUtility.HtmlEncode(line) + "</span>\n");
+                }
+            }
+            page.Append("</pre></body></html>");
+
+            string file = Path.Combine(Path.GetTempPath(), "SongManager.htm");
+            File.WriteAllText(file, page.ToString());
+            cw.loadwebpage(new Uri(file).AbsoluteUri);
+        }
+
+        /// <summary>
+        /// A saved colour is "#AARRGGBB"; CSS takes it without the alpha.
+        /// </summary>
+        private static string CssColor(string color, string none)
+        {
+            return color == "" ? none : "#" + color.Substring(3);
         }
 
         private void Window_Closed(object sender, EventArgs e)

@@ -31,11 +31,11 @@ namespace Song_Manager
 				list_sharedmail = sharedmail
 			};
 			string json = JsonConvert.SerializeObject(listObject);
-			// A null response yields 0, the same result as a server error, so callers cannot tell
-			// the two apart.
+			// No answer comes back as an empty string and yields 0, the same result as a server
+			// error, so callers cannot tell the two apart.
 			string response = await MainWindow.SendRequestAsync(path, json);
 
-			if (response != null)
+			if (response != "")
 			{
 				JObject jsonObject = JObject.Parse(response);
 				if (jsonObject["error"] != null)

@@ -1,5 +1,6 @@
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
+using Song_Manager;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;

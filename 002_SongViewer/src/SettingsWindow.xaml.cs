@@ -11,6 +11,7 @@ using System.Windows.Media;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ookii.Dialogs.Wpf;
+using Song_Manager;
 
 namespace Song_Viewer
 {
@@ -40,6 +41,10 @@ namespace Song_Viewer
 		{
 			InitializeComponent();
 			setSF.Text = MainWindow.appSongFolder;
+			setShowCapo.IsChecked = MainWindow.appCapoOn;
+			setShowTuning.IsChecked = MainWindow.appTuningOn;
+			setShowKey.IsChecked = MainWindow.appKeyOn;
+			setShowTranspose.IsChecked = MainWindow.appTransposeOn;
 			setStslUser.Text = MainWindow.appStslUser;
 
 			if (MainWindow.appUserName != "") { setUserName.Text = MainWindow.appUserName; }
@@ -158,6 +163,10 @@ namespace Song_Viewer
 			// An empty folder box keeps the previous song folder instead of clearing it.
 			if (setSF.Text != "")
 				{ MainWindow.appSongFolder = setSF.Text; }
+			MainWindow.appCapoOn = (bool)setShowCapo.IsChecked;
+			MainWindow.appTuningOn = (bool)setShowTuning.IsChecked;
+			MainWindow.appKeyOn = (bool)setShowKey.IsChecked;
+			MainWindow.appTransposeOn = (bool)setShowTranspose.IsChecked;
 			MainWindow.appUserName = setUserName.Text;
 			MainWindow.appUserMail = setUserMail.Text;
 			MainWindow.appUserPass = setUserPass.Password;
