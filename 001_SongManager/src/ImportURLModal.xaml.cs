@@ -15,6 +15,7 @@ namespace Song_Manager
         public ImportURLModal()
         {
             InitializeComponent();
+            ugUrl = "";
         }
 
         private void buttonImportGo_Click(object sender, RoutedEventArgs e)

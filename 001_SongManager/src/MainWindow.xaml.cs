@@ -541,11 +541,11 @@ namespace Song_Manager
 
             if (mainTextBox.LineCount > 0 && mainTextBox.GetLineText(0).Contains("?{"))
             {
-                ReplaceLine(mainTextBox, 0, "?{\"title\" : \"" + songTitle.Text + "\", \"artist\" : \"" + songArtist.Text + "\", \"tuning\" : \"" + songTuning.Text + "\", \"capo\" : \"" + songCapo.Text + "\", \"key\" : \"" + songKey.Text + "\", \"stslsongid\" : \"" + StslTextBox.Text + "\"}");
+                ReplaceLine(mainTextBox, 0, "?{\"title\" : " + JsonConvert.ToString(songTitle.Text) + ", \"artist\" : " + JsonConvert.ToString(songArtist.Text) + ", \"tuning\" : " + JsonConvert.ToString(songTuning.Text) + ", \"capo\" : " + JsonConvert.ToString(songCapo.Text) + ", \"key\" : " + JsonConvert.ToString(songKey.Text) + ", \"stslsongid\" : " + JsonConvert.ToString(StslTextBox.Text) + "}");
             }
             else
             {
-                data += "?{\"title\" : \"" + songTitle.Text + "\", \"artist\" : \"" + songArtist.Text + "\", \"tuning\" : \"" + songTuning.Text + "\", \"capo\" : \"" + songCapo.Text + "\", \"key\" : \"" + songKey.Text + "\", \"stslsongid\" : \"" + StslTextBox.Text + "\"}\r\n\r\n";
+                data += "?{\"title\" : " + JsonConvert.ToString(songTitle.Text) + ", \"artist\" : " + JsonConvert.ToString(songArtist.Text) + ", \"tuning\" : " + JsonConvert.ToString(songTuning.Text) + ", \"capo\" : " + JsonConvert.ToString(songCapo.Text) + ", \"key\" : " + JsonConvert.ToString(songKey.Text) + ", \"stslsongid\" : " + JsonConvert.ToString(StslTextBox.Text) + "}\r\n\r\n";
             }
             for (int i = 0; i < mainTextBox.LineCount; i++)
             {

@@ -157,9 +157,8 @@ namespace Song_Manager {
 				RootFolder = Environment.SpecialFolder.UserProfile
 			};
 			dialog.ShowDialog();
-			// SelectedPath is checked for null only; after a cancelled dialog the previous text is
-			// kept when no path comes back.
-			if (dialog.SelectedPath != null) { setSF.Text = dialog.SelectedPath; }
+			// After a cancelled dialog SelectedPath is empty, and the previous text is kept.
+			if (!string.IsNullOrEmpty(dialog.SelectedPath)) { setSF.Text = dialog.SelectedPath; }
 		}
 
 		/// <summary>

@@ -16,6 +16,8 @@ namespace Song_Viewer
     {
         public static int scrollValue = 10;
         public static bool scrollEnabled = false;
+        // Counts the Autoscroll loops started; a loop ends once a newer one has started.
+        private static int scrollRun = 0;
         /// <summary>
         /// Holds the CSS scale(x,y) arguments; only "1,1", "-1,1", "1,-1" and "-1,-1" are matched
         /// by the flip handlers and by Autoscroll.
@@ -135,13 +137,14 @@ namespace Song_Viewer
 
         /// <summary>
         /// Runs until scrollEnabled turns false; each pass awaits, so Pause and the speed buttons
-        /// still get handled between steps. Calling it while a loop is already running would start
-        /// a second loop at double speed.
+        /// still get handled between steps. A new call ends the loop that was running, so Pause
+        /// and Play within one step don't leave two loops.
         /// </summary>
         public async void Autoscroll()
         {
             scrollEnabled = true;
-            while (scrollEnabled == true)
+            int run = ++scrollRun;
+            while (scrollEnabled == true && run == scrollRun)
             {
                 AsValue.Text = scrollValue.ToString();
                 // When the page is flipped vertically its bottom is shown at the top, so scrolling

@@ -205,8 +205,9 @@ namespace Song_Viewer
 				RootFolder = Environment.SpecialFolder.UserProfile
 			};
 			dialog.ShowDialog();
-			// The text box is only replaced when the dialog returns a path.
-			if (dialog.SelectedPath != null)
+			// The text box is only replaced when the dialog returns a path; a cancelled one leaves
+			// SelectedPath empty.
+			if (!string.IsNullOrEmpty(dialog.SelectedPath))
 			{
 				setSF.Text = dialog.SelectedPath;
 			}
