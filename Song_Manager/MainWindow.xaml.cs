@@ -152,14 +152,12 @@ namespace Song_Manager
 
                 if (r.IsSuccessStatusCode)
                 {
-                    var resultTask = r.Content.ReadAsStringAsync();
-                    resultTask.Wait();
-                    response = resultTask.Result;
+                    response = await r.Content.ReadAsStringAsync();
                 }
             }
             catch(Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
             Console.WriteLine(u);

@@ -52,7 +52,7 @@ namespace Song_Manager
 			JObject jsonObject = JObject.Parse(response);
 			if (jsonObject["error"] != null)
 			{
-				MessageBox.Show("The server responded with: " + (jsonObject["error"]).ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+				MessageBox.Show("The server responded with: " + jsonObject["error"].ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
 				return null;
 			}
 			return jsonObject;

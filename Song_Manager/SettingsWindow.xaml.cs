@@ -88,13 +88,11 @@ namespace Song_Manager {
 				HttpResponseMessage resp = await Client.PostAsync(destination, data);
 
 				if (resp.IsSuccessStatusCode) {
-					Task<string> retuser = resp.Content.ReadAsStringAsync();
-					retuser.Wait();
-					response = retuser.Result;
+					response = await resp.Content.ReadAsStringAsync();
 				}
 			}
 			catch (Exception ex) {
-				MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+				MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 			return response;
 		}
@@ -116,13 +114,11 @@ namespace Song_Manager {
 				HttpResponseMessage resp = await Client.PostAsync(destination, data);
 
 				if (resp.IsSuccessStatusCode) {
-					Task<string> retuser = resp.Content.ReadAsStringAsync();
-					retuser.Wait();
-					response = retuser.Result;
+					response = await resp.Content.ReadAsStringAsync();
 				}
 			}
 			catch (Exception ex) {
-				MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+				MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 			return response;
 		}
@@ -234,8 +230,7 @@ namespace Song_Manager {
 		}
 
 		private void setCreateAccount_Click(object sender, RoutedEventArgs e) {
-			ProcessStartInfo processi = new ProcessStartInfo("https://chordvault.example/account/register") { UseShellExecute = true };
-			Process.Start(processi);
+			Process.Start(new ProcessStartInfo("https://chordvault.example/account/register") { UseShellExecute = true });
 		}
 
 		/// <summary>
@@ -261,8 +256,7 @@ namespace Song_Manager {
 				loginInfo.Visibility = Visibility.Visible;
 				setDeleteAccount.Visibility = Visibility.Collapsed;
 				setCreateAccount.Visibility = Visibility.Visible;
-				ProcessStartInfo processi = new ProcessStartInfo("https://chordvault.example/account/delete") { UseShellExecute = true };
-				Process.Start(processi);
+				Process.Start(new ProcessStartInfo("https://chordvault.example/account/delete") { UseShellExecute = true });
 			}
 		}
 	}

@@ -40,10 +40,10 @@ namespace Song_Manager
 				JObject jsonObject = JObject.Parse(response);
 				if (jsonObject["error"] != null)
 				{
-					MessageBox.Show("The server responded with: " + (jsonObject["error"]).ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+					MessageBox.Show("The server responded with: " + jsonObject["error"].ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
 					return 0;
 				}
-				else if ((jsonObject["update"]).ToString() == "1")
+				else if (jsonObject["update"].ToString() == "1")
 				{
 					return 1;
 				}

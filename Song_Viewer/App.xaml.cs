@@ -26,15 +26,9 @@ namespace Song_Viewer
             WindowPlace.Save();
         }
 
-        private void Application_DispatcherUnhandledException
-            (object sender,
-            DispatcherUnhandledExceptionEventArgs e)
+        private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            var sb = new System
-                .Text.StringBuilder("An unhandled exception occurred: ")
-                .Append(e.Exception.Message)
-                ;
-            MessageBox.Show(sb.ToString(), "Unhandled Exception",
+            MessageBox.Show("An unhandled exception occurred: " + e.Exception.Message, "Unhandled Exception",
                 MessageBoxButton.OK, MessageBoxImage.Warning);
             // Marking the exception handled keeps the application running; without it WPF shuts
             // down once the dialog closes.

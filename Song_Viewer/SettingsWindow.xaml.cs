@@ -109,12 +109,10 @@ namespace Song_Viewer
 				HttpResponseMessage result = await Client.PostAsync(url, content);
 				if (result.IsSuccessStatusCode)
 				{
-					Task<String> response2 = result.Content.ReadAsStringAsync();
-					response2.Wait();
-					response = response2.Result;
+					response = await result.Content.ReadAsStringAsync();
 				}
 			}
-			catch (Exception ex) { MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error); }
+			catch (Exception ex) { MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error); }
 			// An empty string comes back both for a non-success status and after an exception,
 			// which has already been shown. Callers treat "" as no answer.
 			return response;
@@ -135,12 +133,10 @@ namespace Song_Viewer
 				HttpResponseMessage result = await Client.PostAsync(url, content);
 				if (result.IsSuccessStatusCode)
 				{
-					Task<String> response2 = result.Content.ReadAsStringAsync();
-					response2.Wait();
-					response = response2.Result;
+					response = await result.Content.ReadAsStringAsync();
 				}
 			}
-			catch (Exception ex) { MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error); }
+			catch (Exception ex) { MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error); }
 			return response;
 		}
 
@@ -293,8 +289,7 @@ namespace Song_Viewer
 		private void setCreateAccount_Click(object sender, RoutedEventArgs e)
 		{
 			// UseShellExecute lets the address open in the default browser.
-			ProcessStartInfo proc = new ProcessStartInfo("https://service.example/account/register") { UseShellExecute = true };
-			Process.Start(proc);
+			Process.Start(new ProcessStartInfo("https://service.example/account/register") { UseShellExecute = true });
 		}
 
 		private void setDeleteAccount_Click(object sender, RoutedEventArgs e)
@@ -313,8 +308,7 @@ namespace Song_Viewer
 
 				setConnectAccount.Visibility = Visibility.Visible; setDisconnectAccount.Visibility = Visibility.Collapsed; loginInfo.Visibility = Visibility.Visible; setDeleteAccount.Visibility = Visibility.Collapsed; setCreateAccount.Visibility = Visibility.Visible;
 
-				ProcessStartInfo proc = new ProcessStartInfo("https://service.example/account/delete") { UseShellExecute = true };
-				Process.Start(proc);
+				Process.Start(new ProcessStartInfo("https://service.example/account/delete") { UseShellExecute = true });
 			}
 		}
 
