@@ -32,9 +32,9 @@ namespace Song_Viewer
 		public object PropertyInfoToColorOrBrush(object item, bool brush)
 		{
 			// The null target works because Colors exposes only static properties.
-			Color piToc = (Color)((PropertyInfo)item).GetValue(null, null);
-			if (brush == true) { return new BrushConverter().ConvertFromString(piToc.ToString()) as SolidColorBrush; }
-			else { return piToc; }
+			Color color = (Color)((PropertyInfo)item).GetValue(null, null);
+			if (brush == true) { return new BrushConverter().ConvertFromString(color.ToString()) as SolidColorBrush; }
+			else { return color; }
 		}
 
 		public SettingsWindow()
